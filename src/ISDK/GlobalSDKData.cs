@@ -1,3 +1,4 @@
+// SDK 全局数据的简单替代：不连接主机服务器，登录用户名由程序在登录时设置。
 namespace DALMELIO.Model.ISDK
 {
     /// <summary>
