@@ -146,21 +146,22 @@ namespace DALMELIO.Model.VideoShare
                 //判断Type
                 List<MNodeInfo> sender = needSender.FindAll(x => x.Type == NodeType.sender && x.IsCheck == true);
 
-                UdpClient udpClient = new UdpClient(0);
-                foreach (var fa in sender)
+                using (UdpClient udpClient = new UdpClient(0))
                 {
-                    string destIp = fa.Ip.Substring(0, fa.Ip.IndexOf(":"));
-                    int port = int.Parse(fa.Ip.Substring(fa.Ip.IndexOf(":") + 1, fa.Ip.Length - fa.Ip.IndexOf(":") - 1));
-                    byte[] xml = Encoding.UTF8.GetBytes(xmlMessage);
-                    IPAddress Id2 = IPAddress.Parse(destIp);
-                    IPEndPoint Id = new IPEndPoint(Id2, port); //发送方IP、端口
-                    byte[] firstByte = new byte[1];//用于限制字节长度，考虑字节对齐，不强制为1字节
-                    headConstruct headConstruct = assemblyHead(xml.Length, ref firstByte);
-                    byte[] send = MergerArray(firstByte, xml);
-                    int length = udpClient.Send(send, send.Length, Id);
-                    Trace.WriteLine(length);
+                    foreach (var fa in sender)
+                    {
+                        string destIp = fa.Ip.Substring(0, fa.Ip.IndexOf(":"));
+                        int port = int.Parse(fa.Ip.Substring(fa.Ip.IndexOf(":") + 1, fa.Ip.Length - fa.Ip.IndexOf(":") - 1));
+                        byte[] xml = Encoding.UTF8.GetBytes(xmlMessage);
+                        IPAddress Id2 = IPAddress.Parse(destIp);
+                        IPEndPoint Id = new IPEndPoint(Id2, port); //发送方IP、端口
+                        byte[] firstByte = new byte[1];//用于限制字节长度，考虑字节对齐，不强制为1字节
+                        headConstruct headConstruct = assemblyHead(xml.Length, ref firstByte);
+                        byte[] send = MergerArray(firstByte, xml);
+                        int length = udpClient.Send(send, send.Length, Id);
+                        Trace.WriteLine(length);
+                    }
                 }
-                udpClient.Close();
             }
         }
         headConstruct assemblyHead(int xmlLength, ref Byte[] byts)
@@ -243,7 +244,7 @@ namespace DALMELIO.Model.VideoShare
                         //扩展判断时间条件
                         if (ValidateTimeCondition(item.DateTimeA))
                         {
-                            ReceiveAction(strMessage, item);
+                            ReceiveAction?.Invoke(strMessage, item);
                         }
                     }
 

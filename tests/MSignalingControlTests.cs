@@ -144,9 +144,14 @@ namespace VideoShare.Tests
             using (var control = new MSignalingControl())
             using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
-                var received = Listen(control, nodes);
-                peer.Send(new byte[10], 10, "127.0.0.1", 11119);
                 byte[] frame = new byte[16].Concat(Encoding.UTF8.GetBytes("<Message />")).ToArray();
+                control.StartReceive(nodes);
+                Thread.Sleep(300);
+                peer.Send(frame, frame.Length, "127.0.0.1", 11119); //尚未订阅 ReceiveAction，接收线程须继续监听
+                Thread.Sleep(200);
+                var received = new List<Tuple<string, MNodeInfo>>();
+                control.ReceiveAction += (xml, node) => received.Add(Tuple.Create(xml, node));
+                peer.Send(new byte[10], 10, "127.0.0.1", 11119);
                 peer.Send(frame, frame.Length, "127.0.0.1", 11119);
                 Thread.Sleep(500);
 
