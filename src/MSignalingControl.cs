@@ -66,27 +66,27 @@ namespace DALMELIO.Model.VideoShare
         /// </summary>
         private void CreateSignalingXML()
         {
-            XmlTextWriter xmlReader = new XmlTextWriter(_senderSignFile, Encoding.UTF8)
+            XmlTextWriter xmlWriter = new XmlTextWriter(_senderSignFile, Encoding.UTF8)
             {
                 Formatting = Formatting.Indented
             };
-            xmlReader.WriteStartDocument();
-            xmlReader.WriteStartElement("Message");
-            xmlReader.WriteElementString("Command", "VIDEOSHARE_REQ");
-            xmlReader.WriteStartElement("Params");
-            xmlReader.WriteElementString("DeviceID", "");
-            xmlReader.WriteElementString("Name", "");
-            xmlReader.WriteElementString("ParentID", "");
-            xmlReader.WriteElementString("ParentName", "");
-            xmlReader.WriteElementString("ShareTime", "");
-            xmlReader.WriteElementString("LocalIPAddress", "");
-            xmlReader.WriteElementString("LocalUserName", "");
+            xmlWriter.WriteStartDocument();
+            xmlWriter.WriteStartElement("Message");
+            xmlWriter.WriteElementString("Command", "VIDEOSHARE_REQ");
+            xmlWriter.WriteStartElement("Params");
+            xmlWriter.WriteElementString("DeviceID", "");
+            xmlWriter.WriteElementString("Name", "");
+            xmlWriter.WriteElementString("ParentID", "");
+            xmlWriter.WriteElementString("ParentName", "");
+            xmlWriter.WriteElementString("ShareTime", "");
+            xmlWriter.WriteElementString("LocalIPAddress", "");
+            xmlWriter.WriteElementString("LocalUserName", "");
 
 
-            xmlReader.WriteEndElement();
-            xmlReader.WriteEndDocument();
-            xmlReader.Flush();
-            xmlReader.Close();
+            xmlWriter.WriteEndElement();
+            xmlWriter.WriteEndDocument();
+            xmlWriter.Flush();
+            xmlWriter.Close();
         }
 
         #region 发送和接收
@@ -148,17 +148,17 @@ namespace DALMELIO.Model.VideoShare
 
                 using (UdpClient udpClient = new UdpClient(0))
                 {
-                    foreach (var fa in sender)
+                    foreach (var senderNode in sender)
                     {
-                        string destIp = fa.Ip.Substring(0, fa.Ip.IndexOf(":"));
-                        int port = int.Parse(fa.Ip.Substring(fa.Ip.IndexOf(":") + 1, fa.Ip.Length - fa.Ip.IndexOf(":") - 1));
+                        string destIp = senderNode.Ip.Substring(0, senderNode.Ip.IndexOf(":"));
+                        int port = int.Parse(senderNode.Ip.Substring(senderNode.Ip.IndexOf(":") + 1, senderNode.Ip.Length - senderNode.Ip.IndexOf(":") - 1));
                         byte[] xml = Encoding.UTF8.GetBytes(xmlMessage);
-                        IPAddress Id2 = IPAddress.Parse(destIp);
-                        IPEndPoint Id = new IPEndPoint(Id2, port); //发送方IP、端口
+                        IPAddress destAddress = IPAddress.Parse(destIp);
+                        IPEndPoint destEndPoint = new IPEndPoint(destAddress, port); //发送方IP、端口
                         byte[] firstByte = new byte[1];//用于限制字节长度，考虑字节对齐，不强制为1字节
                         headConstruct headConstruct = assemblyHead(xml.Length, ref firstByte);
                         byte[] send = MergerArray(firstByte, xml);
-                        int length = udpClient.Send(send, send.Length, Id);
+                        int length = udpClient.Send(send, send.Length, destEndPoint);
                         Trace.WriteLine(length);
                     }
                 }
