@@ -156,7 +156,7 @@ namespace DALMELIO.Model.VideoShare
                         IPAddress destAddress = IPAddress.Parse(destIp);
                         IPEndPoint destEndPoint = new IPEndPoint(destAddress, port); //发送方IP、端口
                         byte[] firstByte = new byte[1];//用于限制字节长度，考虑字节对齐，不强制为1字节
-                        headConstruct headConstruct = assemblyHead(xml.Length, ref firstByte);
+                        assemblyHead(xml.Length, ref firstByte);
                         byte[] send = MergerArray(firstByte, xml);
                         int length = udpClient.Send(send, send.Length, destEndPoint);
                         Trace.WriteLine(length);
@@ -166,18 +166,17 @@ namespace DALMELIO.Model.VideoShare
         }
         headConstruct assemblyHead(int xmlLength, ref Byte[] byts)
         {
-            headConstruct headConstruct;
-            headConstruct = new headConstruct();
+            headConstruct headConstruct = new headConstruct();
             char[] HBS = { 'H', 'B', 'S', '$' };
             int length = xmlLength + 16;
-            headConstruct.HeardFlag = new Byte[4] { 72, 66, 83, 36 };
-            byts = MergerArray(byts, headConstruct.HeardFlag);
+            headConstruct.HeadFlag = Encoding.ASCII.GetBytes(HBS);
+            byts = MergerArray(byts, headConstruct.HeadFlag);
             headConstruct.Length = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(length));
             byts = MergerArray(byts, headConstruct.Length);
             headConstruct.Sequence = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(++SequenceNum));
             byts = MergerArray(byts, headConstruct.Sequence);
-            headConstruct.var = new byte[1] { 1 };
-            byts = MergerArray(byts, headConstruct.var);
+            headConstruct.Version = new byte[1] { 1 };
+            byts = MergerArray(byts, headConstruct.Version);
             headConstruct.Enc = new Byte[1];
             byts = MergerArray(byts, headConstruct.Enc);
             headConstruct.Rec = new Byte[2];
@@ -336,12 +335,12 @@ namespace DALMELIO.Model.VideoShare
     [StructLayout(LayoutKind.Sequential, Pack = 1, Size = 16)]
     internal struct headConstruct
     {
-        public byte[] HeardFlag;
+        public byte[] HeadFlag;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
         public byte[] Length;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
         public byte[] Sequence;
-        public byte[] var;
+        public byte[] Version;
         public byte[] Enc;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
         public byte[] Rec;
