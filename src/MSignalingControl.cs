@@ -114,9 +114,8 @@ namespace DALMELIO.Model.VideoShare
         {
 
 
-            if (obj is MIEntity)
+            if (obj is MIEntity entity)
             {
-                MIEntity entity = obj as MIEntity;
 
 
 
@@ -166,7 +165,8 @@ namespace DALMELIO.Model.VideoShare
         }
         headConstruct assemblyHead(int xmlLength, ref Byte[] byts)
         {
-            headConstruct headConstruct = new headConstruct();
+            headConstruct headConstruct;
+            headConstruct = new headConstruct();
             char[] HBS = { 'H', 'B', 'S', '$' };
             int length = xmlLength + 16;
             headConstruct.HeadFlag = Encoding.ASCII.GetBytes(HBS);
@@ -234,7 +234,7 @@ namespace DALMELIO.Model.VideoShare
                     {
                         continue;
                     }
-                    byte[] head = recvBytes.Skip(0).Take(16).ToArray<byte>();
+                    byte[] head = recvBytes.Take(16).ToArray<byte>();
                     NetToHostOrder(head);
                     string strMessage = Encoding.UTF8.GetString(recvBytes, 16, recvBytes.Length - 16);//剥离头
 
